@@ -1,0 +1,27 @@
+using PelroTo.Core;
+using PelroTo.Core.Helpers;
+using PelroTo.Element.Api;
+using System.Linq;
+using System.Management.Automation;
+
+namespace PelroTo.Cluster.Get
+{
+    [Cmdlet("Get", "SFRemoteLoggingHost")]
+    public class GetSFRemoteLoggingHost : SFCmdlet
+    {
+        protected override void BeginProcessing()
+        {
+            base.BeginProcessing();
+            CheckConnection(7, Core.Helpers.PelroToUtilities.SFEndPoint.Cluster, null, true);
+        }
+
+        protected override void ProcessRecord()
+        {
+            base.ProcessRecord();
+            var Result = SendRequest<GetRemoteLoggingHostsResult>("GetRemoteLoggingHosts", null);
+            // WriteObject unrolls only the outer sequence, so each response's RemoteHosts array
+            // goes out as one object.
+            WriteObject(Result.Select(obj => obj.Result.RemoteHosts), true);
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.Linq;
+using System.Management.Automation;
+using PelroTo.Core;
+using PelroTo.Element.Api;
+using PelroTo.Core.Helpers;
+
+namespace PelroTo.Node.Get
+{
+    [Cmdlet(VerbsCommon.Get, "SFTests")]
+    public class GetSFTests : SFCmdlet
+    {
+        protected override void BeginProcessing()
+        {
+            base.BeginProcessing();
+            // The test list is read from the node endpoint at version 7 or later.
+            CheckConnection(7f, PelroToUtilities.SFEndPoint.Node, null, true);
+        }
+
+        protected override void ProcessRecord()
+        {
+            base.ProcessRecord();
+
+            var result = SendRequest<ListTestsResult>("ListTests");
+            // Each response's Result is enumerated onto the pipeline.
+            WriteObject(result.Select(obj => obj.Result), true);
+        }
+    }
+}
