@@ -3,7 +3,6 @@ using System;
 using System.Management.Automation;
 
 using PelroTo.Element.Api;
-using PelroTo.Core.Http;
 
 namespace PelroTo.StorageContainers
 {

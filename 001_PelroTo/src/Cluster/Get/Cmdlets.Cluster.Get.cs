@@ -10,7 +10,6 @@ using PelroTo.Core;
 using PelroTo.Core.Helpers;
 using PelroTo.Core.Objects;
 using PelroTo.Element.Api;
-using PelroTo.SDK;
 
 namespace PelroTo.Cluster.Get
 {

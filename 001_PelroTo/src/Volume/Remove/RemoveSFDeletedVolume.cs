@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Management.Automation;
 using PelroTo.Core;
-using PelroTo.Core.Attributes;
 using PelroTo.Element.Api;
 using PelroTo.Core.Helpers;
 

@@ -1,6 +1,5 @@
 using System.Management.Automation;
 using PelroTo.Core;
-using PelroTo.Core.Attributes;
 using PelroTo.Element.Api;
 using PelroTo.Core.Helpers;
 using PelroTo.Core.Objects;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using PelroTo.Core;
-using PelroTo.Core.Attributes;
 using PelroTo.Element.Api;
 using PelroTo.Core.Helpers;
 using PelroTo.Exceptions;

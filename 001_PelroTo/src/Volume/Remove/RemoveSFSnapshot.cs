@@ -1,7 +1,6 @@
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using PelroTo.Core;
-using PelroTo.Core.Attributes;
 using PelroTo.Core.Helpers;
 using PelroTo.Element.Api;
 

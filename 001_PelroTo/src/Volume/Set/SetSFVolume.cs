@@ -7,12 +7,8 @@ using System.Collections.Generic;
 using PelroTo.Core;
 using PelroTo.Element.Api;
 using PelroTo.Exceptions;
-using PelroTo.Core.SerialProxies;
-using PelroTo.Element.Api.Serializers;
 using PelroTo.Core.Objects;
 using PelroTo.Core.Helpers;
-using PelroTo.Core.Proxies;
-using PelroTo.Sdk;
 using System.Linq.Expressions;
 using Microsoft.CSharp.RuntimeBinder;
 
