@@ -13,6 +13,13 @@ namespace Cyleno.Backup.PublicStoragePlugin.PelsaRo
 
         private readonly ISfClusterProvider _clusterProvider;
 
+        /// <summary>
+        /// The constructor the host calls: the default cluster provider over the Element API client.
+        /// </summary>
+        public PelroToStoragePlugin() : this(new DefaultSfClusterProvider(new DefaultElementApiProvider()))
+        {
+        }
+
         public PelroToStoragePlugin(ISfClusterProvider clusterProvider)
         {
             _clusterProvider = clusterProvider;

@@ -431,7 +431,7 @@ namespace PelroTo.ClusterStandIn
             volume["createTime"] = Now();
             volume["status"] = "active";
             volume["iqn"] = $"iqn.2010-01.com.standin:{Key(_state["clusterInfo"]["uniqueID"])}.{Key(volume["name"])}.{id}";
-            volume["scsiNAADeviceID"] = $"6f47acc1000000007374693100000{id:x4}00";
+            volume["scsiNAADeviceID"] = $"6f47acc10000000073746931{id:x8}00";
             volume["volumeAccessGroups"] = new JsonArray();
             volume["volumePairs"] = new JsonArray();
             volume["attributes"] ??= new JsonObject();

@@ -33,7 +33,7 @@ namespace PelroTo.Core
         /// </summary>
         protected bool CheckConnection(float clusterMinVersion = 7, PelroToUtilities.SFEndPoint endPoints = PelroToUtilities.SFEndPoint.Cluster, float? nodeMinVersion = null, bool terminating = true)
         {
-            IEnumerable<SFConnection> connections = SFConnection ?? (IEnumerable<SFConnection>)Objects.SFConnection.Connections;
+            IEnumerable<SFConnection> connections = SFConnection ?? (IEnumerable<SFConnection>)Objects.SFConnection.Stored(SessionState);
             if (SFConnection == null && Target != null)
             {
                 connections = connections.Where(c => Target.Any(t => string.Equals(t, c.Target, StringComparison.OrdinalIgnoreCase)));

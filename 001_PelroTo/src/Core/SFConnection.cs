@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Management.Automation;
 using PelroTo.Core.Helpers;
 using PelroTo.Element.Api;
 
@@ -10,10 +11,15 @@ namespace PelroTo.Core.Objects
     public class SFConnection
     {
         /// <summary>
-        /// The connections Connect-SFCluster made in this session, used when a cmdlet is given
-        /// neither -SFConnection nor -Target.
+        /// The session variable that holds the connections Connect-SFCluster made, used when a
+        /// cmdlet is given neither -SFConnection nor -Target.
         /// </summary>
-        internal static readonly List<SFConnection> Connections = new List<SFConnection>();
+        internal const string SessionVariable = "global:SFConnections";
+
+        internal static List<SFConnection> Stored(SessionState sessionState)
+        {
+            return sessionState.PSVariable.GetValue(SessionVariable) as List<SFConnection> ?? new List<SFConnection>();
+        }
 
         internal SFConnection(string target, int port, string username, IPelroToElement element, PelroToUtilities.SFEndPoint endPoint)
         {

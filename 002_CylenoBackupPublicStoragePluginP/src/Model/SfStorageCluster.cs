@@ -25,10 +25,9 @@ namespace Cyleno.Backup.PublicStoragePlugin.PelsaRo.Model
         public const string BackupJobKey = "SF_CYLENO_BACKUP_JOB";
         public const string DescriptionKey = "SF_CYLENO_DESCRIPTION";
         /// <summary>
-        /// "hh" is the 12-hour clock with no AM/PM marker, so 01:00 and 13:00 give the same
-        /// timestamp text.
+        /// "HH" is the 24-hour clock, so 01:00 and 13:00 give different timestamp text.
         /// </summary>
-        public const string TimestampFormat = "yyyyMMddhhmmssfff";
+        public const string TimestampFormat = "yyyyMMddHHmmssfff";
         public const int AsyncSleep = 5000;
         /// <summary>
         /// Element caps snapshot names at 64 characters.
@@ -172,13 +171,14 @@ namespace Cyleno.Backup.PublicStoragePlugin.PelsaRo.Model
             try
             {
                 // Polls every AsyncSleep ms with no upper limit until the job leaves "running".
+                bool isRunning;
                 do
                 {
                     _logger.Message($"Checking status of clone creation on async handle [{handle}]");
                     var result = _api.GetAsyncResult(handle);
                     var status = result["status"]?.ToString();
                     var message = ((Hashtable)result["result"])?["message"]?.ToString();
-                    var isRunning = string.Equals(status, "running");
+                    isRunning = string.Equals(status, "running");
 
                     if (isRunning)
                     {

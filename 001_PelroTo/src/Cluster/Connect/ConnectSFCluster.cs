@@ -46,7 +46,9 @@ namespace PelroTo.Cluster.Connect
                     Version = versionInfo.ClusterVersion,
                     Name = Node ? Target : element.GetClusterInfo().ClusterInfo.Name
                 };
-                SFConnection.Connections.Add(connection);
+                var stored = SFConnection.Stored(SessionState);
+                stored.Add(connection);
+                SessionState.PSVariable.Set(SFConnection.SessionVariable, stored);
                 WriteObject(connection);
             }
             catch (Exception ex) when (ex is ConnectionException || ex is ApiServerException)

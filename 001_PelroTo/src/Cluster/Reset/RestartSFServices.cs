@@ -22,7 +22,7 @@ namespace PelroTo.Cluster.Reset
             set;
         }
 
-        [Parameter(Position = 0, Mandatory = false,
+        [Parameter(Position = 1, Mandatory = false,
               HelpMessage = "Action to perform on the service (start, stop, restart).")]
         [ValidateSet("start", "stop", "restart")]
         public string Action

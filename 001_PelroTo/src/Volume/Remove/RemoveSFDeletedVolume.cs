@@ -12,7 +12,7 @@ namespace PelroTo.Volume.Remove
     /// Purges volumes that are already deleted, either one by one or in bulk by account or volume
     /// access group.
     /// </summary>
-    [Cmdlet(Verb.Remove, "SFDeletedVolume", SupportsShouldProcess = true, ConfirmImpact = ConfirmImpact.High, DefaultParameterSetName = "VolumeId")]
+    [Cmdlet(Verb.Remove, "SFDeletedVolume", SupportsShouldProcess = true, ConfirmImpact = ConfirmImpact.High, DefaultParameterSetName = "VolumeID")]
     public class RemoveSFDeletedVolume : SFCmdlet
     {
         [Parameter(Mandatory = true, Position = 0, ValueFromPipeline = true,

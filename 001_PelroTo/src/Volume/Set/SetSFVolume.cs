@@ -96,10 +96,6 @@ namespace PelroTo.Volume.Set
             get { return burstIOPS ?? -1; }
             set { burstIOPS = value; }
         }
-        /// <summary>
-        /// BurstTime is accepted and counts as a QoS change, yet its value is never copied into the
-        /// request.
-        /// </summary>
         [Parameter(Position = 8, Mandatory = false,
             ValueFromPipeline = false,
             HelpMessage = "The maximum 4KB IOPS allowed for a short time")]
@@ -124,7 +120,7 @@ namespace PelroTo.Volume.Set
 
         [Parameter(
             Mandatory = false,
-            Position = 5,
+            Position = 9,
             HelpMessage = "The ID for the policy whose QoS settings should be applied to the specified volumes.")]
         [Parameter(ParameterSetName = "p")]
         public int QoSPolicyID
@@ -135,7 +131,7 @@ namespace PelroTo.Volume.Set
 
         [Parameter(
             Mandatory = false,
-            Position = 6,
+            Position = 13,
             HelpMessage = "Associate the volume with the specified QoSPolicyID.")]
         [Parameter(ParameterSetName = "p")]
         public bool AssociateWithQoSPolicy
@@ -296,6 +292,9 @@ namespace PelroTo.Volume.Set
 
                     if (BurstIOPS > -1)
                         req.Qos.BurstIOPS = BurstIOPS;
+
+                    if (BurstTime > -1)
+                        req.Qos.BurstTime = BurstTime;
                 }
             }
             else
