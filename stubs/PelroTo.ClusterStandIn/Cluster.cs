@@ -448,11 +448,13 @@ namespace PelroTo.ClusterStandIn
             Items(key).FirstOrDefault(i => Key(i[idField]) == Key(id))?.AsObject()
             ?? throw new RpcException($"x{char.ToUpperInvariant(idField[0])}{idField.Substring(1)}DoesNotExist", $"{idField} {Key(id)} does not exist");
 
-        /// <summary>Stores item under a new ID, one past the highest in use.</summary>
+        /// <summary>Stores item under a new ID, one past the highest ever used, as IDs are never reused.</summary>
         private JsonObject Add(string key, string idField, JsonObject item)
         {
             var used = Items(key).Concat(key == "volumes" ? Items("deletedVolumes") : Enumerable.Empty<JsonNode>()).Select(i => (long)i[idField]);
-            item[idField] = used.DefaultIfEmpty(0).Max() + 1;
+            var lastIDs = (_state["lastIDs"] ??= new JsonObject()).AsObject();
+            lastIDs[key] = Math.Max(used.DefaultIfEmpty(0).Max(), (long?)lastIDs[key] ?? 0) + 1;
+            item[idField] = lastIDs[key].DeepClone();
             Items(key).Add(item);
             return item;
         }
