@@ -1,40 +1,18 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using Cyleno.Backup.PublicStoragePlugin.Interaction;
+using CylenoHost;
 using PelroTo.Element.Api;
 
 namespace PelroTo.Plugin.Tests
 {
-    public class Credentials : IStorageCredentials
-    {
-        public string Username { get; set; }
-        public string Password { get; set; }
-    }
-
-    public class IscsiHost : IISCSIHost
-    {
-        public string Name { get; set; }
-        public string IQN { get; set; }
-    }
-
-    /// <summary>A logger that formats only when arguments are given, as the host's does.</summary>
-    public class NullLogger : IStoragePluginLogger
-    {
-        public void Error(string text, params object[] args) { }
-        public void Exception(Exception ex, string text, params object[] args) { }
-        public void Message(string text, params object[] args) { }
-        public void Message(EStoragePluginLogLevels logLevels, string text, params object[] args) { }
-        public void Warning(string text, params object[] args) { }
-    }
-
     /// <summary>
     /// Each test gets a cluster stand-in of its own on a free loopback port, the plug-in created
-    /// as the host creates it, and a client connected through IStoragePlugin.Connect.
+    /// as the host creates it, and a client connected through IStoragePlugin.Connect with the
+    /// host's credentials and logger.
     /// </summary>
     public abstract class PluginSession : IDisposable
     {
@@ -51,8 +29,7 @@ namespace PelroTo.Plugin.Tests
             var standIn = Path.Combine(root, "stubs", "PelroTo.ClusterStandIn", "bin", build.Parent.Name, "net10.0", "PelroTo.ClusterStandIn.dll");
             _cluster = Process.Start(new ProcessStartInfo("dotnet", $"\"{standIn}\" --port {Port}") { UseShellExecute = false, RedirectStandardOutput = true });
             _cluster.StandardOutput.ReadLine();
-            Plugin = (IStoragePlugin)Activator.CreateInstance(typeof(Cyleno.Backup.PublicStoragePlugin.PelsaRo.TaggedPluginLogger).Assembly.GetTypes()
-                .Single(t => typeof(IStoragePlugin).IsAssignableFrom(t)), true);
+            Plugin = Program.CreatePlugin(typeof(Cyleno.Backup.PublicStoragePlugin.PelsaRo.TaggedPluginLogger).Assembly.Location);
             Client = Connect("admin");
             Api = new PelroToElement("127.0.0.1", new NetworkCredential("admin", "admin"), Port, "9.0");
         }
@@ -66,7 +43,7 @@ namespace PelroTo.Plugin.Tests
         protected static readonly IscsiHost Host = new IscsiHost { Name = "backup01", IQN = "iqn.1998-01.com.example:backup01" };
 
         protected IStorageClient Connect(string password, int? port = null) =>
-            Plugin.Connect("127.0.0.1", port ?? Port, new Credentials { Username = "admin", Password = password }, new NullLogger());
+            Plugin.Connect("127.0.0.1", port ?? Port, new Credentials { Username = "admin", Password = password }, new ConsoleLogger());
 
         protected Volume[] Volumes() => Api.ListActiveVolumes().Volumes;
 
