@@ -45,6 +45,8 @@ namespace PelroTo.Element.Api
             Converters = { new StringEnumConverter(), new HashtableConverter() }
         };
 
+        private static readonly JsonSerializer Serializer = JsonSerializer.Create(Settings);
+
         private readonly string _target;
         private readonly int _port;
         private readonly string _userName;
@@ -72,7 +74,7 @@ namespace PelroTo.Element.Api
             var body = JsonConvert.SerializeObject(new JObject
             {
                 ["method"] = method,
-                ["params"] = request == null ? new JObject() : JObject.FromObject(request, JsonSerializer.Create(Settings)),
+                ["params"] = request == null ? new JObject() : JObject.FromObject(request, Serializer),
                 ["id"] = ++_requestId
             });
             OnRequest?.Invoke(body);
@@ -111,7 +113,7 @@ namespace PelroTo.Element.Api
             {
                 throw new ApiServerException((string)error["name"], (int?)error["code"] ?? 500, (string)error["message"]);
             }
-            return reply["result"].ToObject<T>(JsonSerializer.Create(Settings));
+            return reply["result"].ToObject<T>(Serializer);
         }
 
         public GetClusterInfoResult GetClusterInfo() => SendRequest<GetClusterInfoResult>("GetClusterInfo");
