@@ -355,6 +355,10 @@ namespace PelroTo.ClusterStandIn
             {
                 volume["qosPolicyID"] = null;
             }
+            if (p["setCreateTime"] != null)
+            {
+                volume["createTime"] = Copy(p["setCreateTime"]);
+            }
             return ModifyQoS(volume, p["qos"]);
         }
 

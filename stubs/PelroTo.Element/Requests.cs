@@ -150,6 +150,7 @@ namespace PelroTo.Element.Api
         public bool? AssociateWithQoSPolicy { get; set; }
         public long? TotalSize { get; set; }
         public Hashtable Attributes { get; set; }
+        public string SetCreateTime { get; set; }
     }
 
     public class StartBulkVolumeWriteRequest : RpcBase

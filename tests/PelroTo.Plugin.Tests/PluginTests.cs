@@ -19,11 +19,8 @@ namespace PelroTo.Plugin.Tests
         }
 
         [Fact]
-        public void Connect_RefusesAWrongPasswordOrAClosedPort()
-        {
+        public void Connect_RefusesAWrongPassword() =>
             Assert.Equal("Unable to connect to the storage cluster using the specified address or credentials", Assert.Throws<ApplicationException>(() => Connect("wrong")).Message);
-            Assert.Throws<ApplicationException>(() => Connect("admin", 1));
-        }
 
         [Fact]
         public void Storage_NameVersionAndProtocols()

@@ -23,11 +23,13 @@ namespace PelroTo.Tests
         }
 
         [Fact]
-        public void SetSFAccount_ChangesStatusAndRegeneratesANullSecret()
+        public void SetSFAccount_ChangesEveryPipedAccountAndRegeneratesANullSecret()
         {
             Assert.Equal("locked", S.Text("(Set-SFAccount 1 -Status locked -InitiatorSecret $null -Confirm:$false).Status"));
             Assert.NotEqual("initSecret0001", S.Text("(Get-SFAccount 1).InitiatorSecret"));
             Assert.Contains("can not be an empty string", S.Error("Set-SFAccount 1 -TargetSecret '' -Confirm:$false"));
+            Assert.Contains("can not be an empty string", S.Error("Set-SFAccount 1 -InitiatorSecret '' -Confirm:$false"));
+            Assert.Equal("locked,locked", S.Text("Get-SFAccount 1,2 | Set-SFAccount -Status locked -Confirm:$false | Out-Null; (Get-SFAccount).Status -join ','"));
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace PelroTo.Tests
             Assert.Equal("standin-cluster,other-cluster", s.Text("(Get-SFClusterInfo).Name -join ','"));
             Assert.Equal("other-cluster", s.Text("(Get-SFClusterInfo -Target localhost).Name"));
             Assert.Equal("standin-cluster", s.Text("(Get-SFClusterInfo -SFConnection $first).Name"));
-            Assert.Equal("tenant1", s.Text("(New-SFAccount tenant9 -SFConnection $first -Confirm:$false | Out-Null); (Get-SFAccount -Target localhost -Username tenant*).Username -join ','").Split(',')[0]);
+            Assert.Equal("tenant1,tenant2", s.Text("(New-SFAccount tenant9 -SFConnection $first -Confirm:$false | Out-Null); (Get-SFAccount -Target localhost -Username tenant*).Username -join ','"));
         }
     }
 }

@@ -79,10 +79,11 @@ namespace PelroTo.Tests
             Assert.Equal("100 3000 gold", S.Text("Set-SFQoSPolicy 1 -MaxIOPS 3000 -Confirm:$false | % { \"$($_.Qos.MinIOPS) $($_.Qos.MaxIOPS) $($_.Name)\" }"));
 
         [Fact]
-        public void SetSFVolume_BindsByPositionAndSendsEveryQoSValue()
+        public void SetSFVolume_BindsByPositionAndSendsEveryValue()
         {
             Assert.Equal("10000000000", S.Text("(Set-SFVolume 3 -TotalSize 10 -GB -Confirm:$false).TotalSize"));
             Assert.Equal("200 30", S.Text("Set-SFVolume 2 -MinIOPS 200 -BurstTime 30 -Confirm:$false | % { \"$($_.Qos.MinIOPS) $($_.Qos.BurstTime)\" }"));
+            Assert.Equal("2020-05-05T05:05:05Z", S.Text("Set-SFVolume 1 -SetCreateTime 2020-05-05T05:05:05Z -Confirm:$false | Out-Null; (Get-SFVolume 1).CreateTime"));
         }
 
         [Fact]

@@ -13,7 +13,7 @@ namespace PelroTo.StorageContainers
     /// <summary>
     /// Get-SFInitiator
     /// </summary>
-    [Cmdlet(VerbsCommon.Get, "SFInitiator", DefaultParameterSetName="None")]
+    [Cmdlet(VerbsCommon.Get, "SFInitiator", DefaultParameterSetName="ID")]
     public class GetInitiator : SFCmdlet
     {
         [Parameter(Mandatory=false, Position=0, HelpMessage="The IDs of the initiators to retrieve.", ParameterSetName = "ID")]
@@ -50,20 +50,19 @@ namespace PelroTo.StorageContainers
             switch (this.ParameterSetName)
             {
                 case "Name":
-                    this.WriteObject(result.Select(obj => obj.Result.Initiators.Where(i => string.Equals(i.InitiatorName, this.Name, StringComparison.OrdinalIgnoreCase))), true);
+                    this.WriteObject(result.SelectMany(obj => obj.Result.Initiators.Where(i => string.Equals(i.InitiatorName, this.Name, StringComparison.OrdinalIgnoreCase))), true);
                     break;
 
                 case "Alias":
-                    this.WriteObject(result.Select(obj => obj.Result.Initiators.Where(i => string.Equals(i.Alias, this.Alias, StringComparison.OrdinalIgnoreCase))), true);
+                    this.WriteObject(result.SelectMany(obj => obj.Result.Initiators.Where(i => string.Equals(i.Alias, this.Alias, StringComparison.OrdinalIgnoreCase))), true);
                     break;
 
                 case "VolumeAccessGroup":
-                    this.WriteObject(result.Select(obj => obj.Result.Initiators.Where(i => i.VolumeAccessGroups.Contains(this.VolumeAccessGroupID))), true);
+                    this.WriteObject(result.SelectMany(obj => obj.Result.Initiators.Where(i => i.VolumeAccessGroups.Contains(this.VolumeAccessGroupID))), true);
                     break;
 
                 case "ID":
-                case "None":
-                    this.WriteObject(result.Select(obj => obj.Result.Initiators), true);
+                    this.WriteObject(result.SelectMany(obj => obj.Result.Initiators), true);
                     break;
             }
         }

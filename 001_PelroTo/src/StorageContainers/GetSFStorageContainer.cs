@@ -45,7 +45,7 @@ namespace PelroTo.StorageContainers
 
             var result = this.SendRequest<ListStorageContainersResult>("ListStorageContainers", request);
 
-            this.WriteObject(result.Select(obj => obj.Result.StorageContainers), true);
+            this.WriteObject(result.SelectMany(obj => obj.Result.StorageContainers), true);
             
         }
     }

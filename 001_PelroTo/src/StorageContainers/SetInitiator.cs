@@ -61,7 +61,7 @@ namespace PelroTo.StorageContainers
 
             var result = this.SendRequest<ModifyInitiatorsResult>("ModifyInitiators", request);
 
-            this.WriteObject(result.Select(obj => obj.Result.Initiators), true);
+            this.WriteObject(result.SelectMany(obj => obj.Result.Initiators), true);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace PelroTo.Account.New
             set { username = value; }
         }
 
-        [Parameter(Position = 1, Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "CHAP secret to use for the initiator")]
+        [Parameter(Position = 1, Mandatory = false, ValueFromPipeline = false, ValueFromPipelineByPropertyName = true, HelpMessage = "CHAP secret to use for the initiator")]
         [ValidatePattern("[A-Za-z0-9]+")]
         [ValidateLength(12, 16)]
         public String InitiatorSecret
@@ -46,7 +46,7 @@ namespace PelroTo.Account.New
             set { initiatorSecret = value; }
         }
 
-        [Parameter(Position = 2, Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "CHAP secret to use for the target")]
+        [Parameter(Position = 2, Mandatory = false, ValueFromPipeline = false, ValueFromPipelineByPropertyName = true, HelpMessage = "CHAP secret to use for the target")]
         [ValidatePattern("[A-Za-z0-9]+")]
         [ValidateLength(12, 16)]
         public String TargetSecret
@@ -55,7 +55,7 @@ namespace PelroTo.Account.New
             set { targetSecret = value; }
         }
 
-        [Parameter(Position = 3, Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Attributes to set")]
+        [Parameter(Position = 3, Mandatory = false, ValueFromPipeline = false, ValueFromPipelineByPropertyName = true, HelpMessage = "Attributes to set")]
         public Hashtable Attributes
         {
             get;
@@ -73,6 +73,12 @@ namespace PelroTo.Account.New
         protected override void EndProcessing()
         {
             base.EndProcessing();
+
+            // Skipped when nothing was created, so no query is sent with an empty ID list.
+            if (processedIDs.Count == 0)
+            {
+                return;
+            }
 
             Command command = new Command("Get-SFAccount");
             command.Parameters.Add("AccountID", processedIDs);

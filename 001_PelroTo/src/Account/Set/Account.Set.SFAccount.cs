@@ -48,8 +48,10 @@ namespace PelroTo.Account.Set
             set
             {
                 // An explicit empty string is reported as an error, so the empty default can only
-                // come from omitting the parameter.
-                if (value.IsExactlyEmpty())
+                // come from omitting the parameter. Before each piped record after the first,
+                // PowerShell puts a piped parameter back to that default while it is still bound,
+                // which is not reported.
+                if (value.IsExactlyEmpty() && !MyInvocation.BoundParameters.ContainsKey("InitiatorSecret"))
                 {
                     PelroToUtilities.HandleError(new ErrorRecord(new ParameterException("InitiatorSecret can not be an empty string. To have it re-generated, use $null otherwise pass in a valid value."), "ParameterException", ErrorCategory.InvalidOperation, null), this, true);
                 }
@@ -63,7 +65,7 @@ namespace PelroTo.Account.Set
             get { return targetSecret; }
             set
             {
-                if (value.IsExactlyEmpty())
+                if (value.IsExactlyEmpty() && !MyInvocation.BoundParameters.ContainsKey("TargetSecret"))
                 {
                     PelroToUtilities.HandleError(new ErrorRecord(new ParameterException("TargetSecret can not be an empty string. To have it re-generated, use $null otherwise pass in a valid value."), "ParameterException", ErrorCategory.InvalidOperation, null), this, true);
                 }
@@ -71,7 +73,7 @@ namespace PelroTo.Account.Set
             }
         }
 
-        [Parameter(Position = 4, Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Change username for this account")]
+        [Parameter(Position = 4, Mandatory = false, ValueFromPipeline = false, ValueFromPipelineByPropertyName = true, HelpMessage = "Change username for this account")]
         [ValidatePattern("[A-Za-z0-9]+")]
         [ValidateLength(1, 64)]
         public string Username
@@ -80,7 +82,7 @@ namespace PelroTo.Account.Set
             set;
         }
 
-        [Parameter(Position = 5, Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Attributes to set")]
+        [Parameter(Position = 5, Mandatory = false, ValueFromPipeline = false, ValueFromPipelineByPropertyName = true, HelpMessage = "Attributes to set")]
         public Hashtable Attributes
         {
             get;

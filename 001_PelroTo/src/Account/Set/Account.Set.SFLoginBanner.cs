@@ -59,7 +59,7 @@ namespace PelroTo.Account.Set
             };
             var objFromSet = SendRequest<SetLoginBannerResult>("SetLoginBanner", setLoginBannerRequest);
 
-            WriteObject(objFromSet.Select(r => r.Result));
+            WriteObject(objFromSet.Select(r => r.Result), true);
         }
     }
 }

@@ -19,9 +19,9 @@ namespace PelroTo.Cluster.Get
         {
             base.ProcessRecord();
             var Result = SendRequest<GetRemoteLoggingHostsResult>("GetRemoteLoggingHosts", null);
-            // WriteObject unrolls only the outer sequence, so each response's RemoteHosts array
-            // goes out as one object.
-            WriteObject(Result.Select(obj => obj.Result.RemoteHosts), true);
+            // Every response's RemoteHosts are joined and unrolled, so each host goes out as its
+            // own object.
+            WriteObject(Result.SelectMany(obj => obj.Result.RemoteHosts), true);
         }
     }
 }

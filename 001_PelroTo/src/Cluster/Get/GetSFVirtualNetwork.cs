@@ -8,10 +8,10 @@ namespace PelroTo.Cluster.Get
     using System.Management.Automation;
 
     /// <summary>
-    /// "None" is the default set, so when neither list is given the request carries no IDs and no
-    /// tags.
+    /// The ID set is the default, so a list given by position or piped in is taken as IDs; when
+    /// neither list is given the request carries no IDs and no tags.
     /// </summary>
-    [Cmdlet("Get", "SFVirtualNetwork", DefaultParameterSetName = "None")]
+    [Cmdlet("Get", "SFVirtualNetwork", DefaultParameterSetName = "VirtualNetworkID")]
     public class GetSFVirtualNetwork : SFCmdlet
     {
         /// <summary>

@@ -18,9 +18,9 @@ namespace PelroTo.Cluster.Get
         protected override void ProcessRecord()
         {
             base.ProcessRecord();
-            // Only the outer sequence is unrolled, so each response's Services array is written as
-            // a single object.
-            WriteObject(SendRequest<ListServicesResult>("ListServices", null).Select(r => r.Result.Services), true);
+            // Every response's Services are joined and unrolled, so each service is written as its
+            // own object.
+            WriteObject(SendRequest<ListServicesResult>("ListServices", null).SelectMany(r => r.Result.Services), true);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace PelroTo.Cluster.Get
             base.ProcessRecord();
             // Only the Result of each response is selected, and the wrapper's target is not part
             // of the output.
-            WriteObject(SendRequest<GetSSLCertificateResult>("GetSSLCertificate", null).Select(r => r.Result));
+            WriteObject(SendRequest<GetSSLCertificateResult>("GetSSLCertificate", null).Select(r => r.Result), true);
         }
     }
 }

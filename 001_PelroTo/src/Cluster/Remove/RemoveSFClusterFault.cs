@@ -10,7 +10,7 @@ namespace PelroTo.Cluster.Remove
     [Cmdlet(VerbsCommon.Remove, "SFClusterFault", SupportsShouldProcess = true, ConfirmImpact = ConfirmImpact.High)]
     public class RemoveSFClusterFault : SFCmdlet
     {
-        [Parameter(Position = 0, Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, ValueFromRemainingArguments = true, HelpMessage = "Specify the fault type to be removed.")]
+        [Parameter(Position = 0, Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, ValueFromRemainingArguments = false, HelpMessage = "Specify the fault type to be removed.")]
         [ValidateSet("all", "current", "resolved", IgnoreCase = true)]
         public string FaultType { get { return this._faultType; } set { this._faultType = value.ToLower(); } }
         /// <summary>

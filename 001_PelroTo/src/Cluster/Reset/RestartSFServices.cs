@@ -8,8 +8,8 @@ using PelroTo.Core;
 namespace PelroTo.Cluster.Reset
 {
     /// <summary>
-    /// Both parameters are optional and share position 0; when omitted, null Service and Action are
-    /// sent in the request.
+    /// Both parameters are optional; Service takes position 0 and Action position 1. When omitted,
+    /// null Service and Action are sent in the request.
     /// </summary>
     [Cmdlet(VerbsLifecycle.Restart, "SFServices", SupportsShouldProcess = true, ConfirmImpact = ConfirmImpact.High)]
     public class RestartSFServices : SFCmdlet

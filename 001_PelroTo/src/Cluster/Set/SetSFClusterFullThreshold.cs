@@ -9,7 +9,7 @@ using PelroTo.Core.Helpers;
 using PelroTo.Element.Api;
 namespace PelroTo.Cluster.Set
 {
-    [Cmdlet(VerbsCommon.Set, "SFClusterFullThreshold", SupportsShouldProcess = true, ConfirmImpact = ConfirmImpact.High)]
+    [Cmdlet(VerbsCommon.Set, "SFClusterFullThreshold", DefaultParameterSetName = "Stage2AwareThreshold", SupportsShouldProcess = true, ConfirmImpact = ConfirmImpact.High)]
     public class SetSFClusterFullThreshold : SFCmdlet
     {
         /// <summary>
@@ -65,7 +65,7 @@ namespace PelroTo.Cluster.Set
             };
             var resp = this.SendRequest<ModifyClusterFullThresholdResult>("ModifyClusterFullThreshold", req);
             // Emits one result per response wrapper returned by SendRequest.
-            WriteObject(resp.Select(obj => obj.Result));
+            WriteObject(resp.Select(obj => obj.Result), true);
         }
     }
 }

@@ -8,7 +8,7 @@ using System.Collections;
 
 namespace PelroTo.Cluster.Set
 {
-    [Cmdlet(VerbsCommon.Set, "SFVirtualNetwork", SupportsShouldProcess = true, ConfirmImpact = ConfirmImpact.High)]
+    [Cmdlet(VerbsCommon.Set, "SFVirtualNetwork", DefaultParameterSetName = "VirtualNetworkID", SupportsShouldProcess = true, ConfirmImpact = ConfirmImpact.High)]
     public class SetSFVirtualNetwork : SFCmdlet
     {
         private Pipeline pipeline;

@@ -20,9 +20,8 @@ namespace PelroTo.Node.Get
         {
             base.ProcessRecord();
 
-            // Written without enumeration, so the projected sequence goes out as one pipeline
-            // object.
-            WriteObject(SendRequest<GetNodeSSLCertificateResult>("GetNodeSSLCertificate").Select(r => r.Result));
+            // Enumerated, so each response's result goes out as its own pipeline object.
+            WriteObject(SendRequest<GetNodeSSLCertificateResult>("GetNodeSSLCertificate").Select(r => r.Result), true);
 
         }
     }

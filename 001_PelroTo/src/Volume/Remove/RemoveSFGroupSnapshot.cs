@@ -17,7 +17,7 @@ namespace PelroTo.Volume.Remove
         [ValidatePattern(@"[0-9\.]+")]
         public long[] GroupSnapshotID {get;set;}
 
-        [Parameter(Mandatory = false, Position = 1, ValueFromPipeline = true,
+        [Parameter(Mandatory = false, Position = 1, ValueFromPipeline = false,
                 ValueFromPipelineByPropertyName = true, ValueFromRemainingArguments = false, HelpMessage = "Save the individual snapshots for the specified group snapshot ID(s), Default False - Both the group and individual snapshots are removed.")]
         public SwitchParameter SaveMembers { get; set; }
 

@@ -31,7 +31,7 @@ namespace PelroTo.Volume.Set
         /// <summary>
         /// The name of the QoS policy.
         /// </summary>
-        [Parameter(Position = 1, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "The name of the QoS policy.")]
+        [Parameter(Position = 1, ValueFromPipeline = false, ValueFromPipelineByPropertyName = true, HelpMessage = "The name of the QoS policy.")]
         public string Name { get; set; }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace PelroTo.Volume.Set
             }
 
             // Each response is reduced to its QosPolicy before output.
-            WriteObject(SendRequest<ModifyQoSPolicyResult>("ModifyQoSPolicy", request, true).Select(r => r.Result.QosPolicy));
+            WriteObject(SendRequest<ModifyQoSPolicyResult>("ModifyQoSPolicy", request, true).Select(r => r.Result.QosPolicy), true);
         }
     }
 }

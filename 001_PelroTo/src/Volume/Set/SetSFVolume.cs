@@ -346,6 +346,9 @@ namespace PelroTo.Volume.Set
             // Set Attributes
             req.Attributes = Attributes;
 
+            // Set the create time
+            req.SetCreateTime = SetCreateTime;
+
             // Send the request
             var results = SendRequest<ModifyVolumeResult>("ModifyVolume", req, true);
             foreach (var response in results)

@@ -34,7 +34,7 @@ namespace PelroTo.Volume.Set
         private bool? _pausedManual;
 
         [Parameter(Position = 2, Mandatory = false,
-            ValueFromPipeline = true,
+            ValueFromPipeline = false,
             ValueFromPipelineByPropertyName = true,
             HelpMessage = "Volume replication mode.")]
         [ValidateSet("Async", "Sync", "SnapshotsOnly", IgnoreCase = false)]

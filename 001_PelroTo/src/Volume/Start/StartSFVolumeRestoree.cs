@@ -144,7 +144,7 @@ namespace PelroTo.Volume.Start
                     }
                     // Example: connection "clusterA", volume "db01" and VolumeID 12 give
                     // "clusterA/db01-12".
-                    sp.Add("prefix", string.Format("{0}/{1}-{2}", connection.Name, volumeName, VolumeID));
+                    sp["prefix"] = string.Format("{0}/{1}-{2}", connection.Name, volumeName, VolumeID);
                 }
 			}
         }
