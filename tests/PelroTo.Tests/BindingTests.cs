@@ -23,6 +23,8 @@ namespace PelroTo.Tests
             Assert.Equal("alpha,beta", S.Text("'alpha','beta' | New-SFAccount -Confirm:$false | % Username | Join-String -Separator ','"));
             Assert.Equal("tenant1 locked", S.Text("1 | Set-SFAccount -Status locked -Confirm:$false | Out-Null; $a = Get-SFAccount 1; \"$($a.Username) $($a.Status)\""));
             Assert.Equal("1", S.Text("1 | Remove-SFGroupSnapshot -Confirm:$false; (Get-SFSnapshot).SnapshotID"));
+            Assert.Equal("2 Volume created", S.Text("2 | Get-SFEvent | % { \"$($_.EventID) $($_.Message)\" }"));
+            Assert.Equal("renamed 255.255.255.0 127.0.0.3", S.Text("1 | Set-SFVirtualNetwork -Name renamed -Confirm:$false | Out-Null; $n = Get-SFVirtualNetwork 1; \"$($n.Name) $($n.Netmask) $($n.Svip)\""));
         }
 
         [Fact]

@@ -21,6 +21,7 @@ namespace PelroTo.Tests
         [InlineData("(Get-SFNodeStats 2).Cpu", "9")]
         [InlineData("(Get-SFPendingNode).Name", "node3")]
         [InlineData("(New-SFNodeSupportBundle mybundle).Details['url'][0]", "https://127.0.0.1/config/supportbundles/mybundle.tar.gz")]
+        [InlineData("'bun1' | New-SFNodeSupportBundle | % { \"$($_.Details['bundleName'])|$($_.Details['extraArgs'])|$($_.Details['timeoutSec'])\" }", "bun1||1500")]
         [InlineData("(Restart-SFNetworking -Confirm:$false)['status']", "restarted")]
         public void NodeCmdlet_WritesTheNodeValues(string script, string expected) =>
             Assert.Equal(expected, S.Text(script));

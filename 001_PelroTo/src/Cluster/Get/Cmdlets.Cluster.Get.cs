@@ -366,14 +366,15 @@ namespace PelroTo.Cluster.Get
         #region Parameters
 
         /// <summary>
-        /// Both ID parameters are write-only and copy into nullable fields, so HasValue later tells
-        /// an omitted bound apart from an explicit 0.
+        /// Both ID parameters copy into nullable fields, so HasValue later tells an omitted bound
+        /// apart from an explicit 0.
         /// </summary>
         [Parameter(Position = 0, ParameterSetName = "EventId", Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, ValueFromRemainingArguments = false, HelpMessage = "Please enter a starting event ID")]
         [ValidateNotNullOrEmpty]
         [ValidatePattern("[0-9\\.]+")]
         public long StartEventID
         {
+            get { return startEventId.GetValueOrDefault(); }
             set { startEventId = value; }
         }
         [Parameter(Position = 1, ParameterSetName = "EventId", Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, ValueFromRemainingArguments = false, HelpMessage = "Please enter an ending event ID")]
@@ -381,6 +382,7 @@ namespace PelroTo.Cluster.Get
         [ValidatePattern("[0-9\\.]+")]
         public long EndEventID
         {
+            get { return endEventId.GetValueOrDefault(); }
             set { endEventId = value; }
         }
         /// <summary>
@@ -391,6 +393,7 @@ namespace PelroTo.Cluster.Get
         [ValidatePattern("[0-9\\.]+")]
         public long MaxEvents
         {
+            get { return maxEvents.GetValueOrDefault(); }
             set { maxEvents = value; }
         } 
         #endregion

@@ -27,13 +27,13 @@ namespace PelroTo.Cluster.Set
         [ValidatePattern("[0-9\\.]+")]
         [ValidateRange(1, 4095)]
         public long VirtualNetworkTag { get; set; }
-        [Parameter(Position = 1, Mandatory = false, ValueFromPipeline = true, HelpMessage = "New name for the network.")]
+        [Parameter(Position = 1, Mandatory = false, ValueFromPipeline = false, HelpMessage = "New name for the network.")]
         public string Name { get; set; }
         [Parameter(Position = 2, Mandatory = false, ValueFromPipeline = true, HelpMessage = "New addressBlock to set for this Virtual Network object. This may contain new address blocks to add to the existing object or it may omit unused address blocks that need to be removed. Alternatively, existing address blocks may be extended or reduced in size. The size of the starting addressBlocks for a Virtual Network object.")]
         public AddressBlock[] AddressBlocks { get; set; }
-        [Parameter(Position = 3, Mandatory = false, ValueFromPipeline = true, HelpMessage = "New netmask for this virtual network.")]
+        [Parameter(Position = 3, Mandatory = false, ValueFromPipeline = false, HelpMessage = "New netmask for this virtual network.")]
         public string Netmask { get; set; }
-        [Parameter(Position = 4, Mandatory = false, ValueFromPipeline = true, HelpMessage = "The storage virtual IP address for this virtual network. The svip for Virtual Network cannot be changed. A new Virtual Network must be created in order to use a different svip address.")]
+        [Parameter(Position = 4, Mandatory = false, ValueFromPipeline = false, HelpMessage = "The storage virtual IP address for this virtual network. The svip for Virtual Network cannot be changed. A new Virtual Network must be created in order to use a different svip address.")]
         public string Svip { get; set; }
         [Parameter(Mandatory = false, Position = 5, ValueFromPipeline = false, HelpMessage = "A new list of Name/Value pairs in JSON object format.")]
         public Hashtable Attributes { get; set; }

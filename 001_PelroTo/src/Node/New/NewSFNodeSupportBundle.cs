@@ -27,7 +27,7 @@ namespace PelroTo.Node.New
             set;
         }
 
-        [Parameter(Position = 1, Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "This parameter is fed to the sf_make_support_bundle script. Should be used only at the request of PelroTo Support.")]
+        [Parameter(Position = 1, Mandatory = false, ValueFromPipeline = false, ValueFromPipelineByPropertyName = true, HelpMessage = "This parameter is fed to the sf_make_support_bundle script. Should be used only at the request of PelroTo Support.")]
         public string ExtraArgs
         {
             get;
@@ -37,8 +37,9 @@ namespace PelroTo.Node.New
         [Parameter(Position = 2, Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "This parameter overrides the Timeout parameter in the SFConnection object. It is fed to the sf_make_support_bundle script. Should be used only at the request of PelroTo Support.")]
         public int TimeoutSec
         {
-            // Write-only parameter; the value is kept in _timeoutSec so the default of 1500
-            // applies when the parameter is omitted.
+            // The value is kept in _timeoutSec so the default of 1500 applies when the parameter
+            // is omitted.
+            get { return _timeoutSec; }
             set { _timeoutSec = value; }
         }
 
