@@ -25,7 +25,17 @@ namespace PelroTo.Tests
             Assert.Equal("1", S.Text("1 | Remove-SFGroupSnapshot -Confirm:$false; (Get-SFSnapshot).SnapshotID"));
             Assert.Equal("2 Volume created", S.Text("2 | Get-SFEvent | % { \"$($_.EventID) $($_.Message)\" }"));
             Assert.Equal("renamed 255.255.255.0 127.0.0.3", S.Text("1 | Set-SFVirtualNetwork -Name renamed -Confirm:$false | Out-Null; $n = Get-SFVirtualNetwork 1; \"$($n.Name) $($n.Netmask) $($n.Svip)\""));
+            Assert.Contains("missing mandatory parameters: Password", S.Error("'alice' | Test-SFLdapAuthentication"));
         }
+
+        [Theory]
+        [InlineData("(1,2 | Set-SFAccount -Status locked -Confirm:$false).AccountID")]
+        [InlineData("(1,2 | Set-SFVolumeAccessGroup -Attributes @{a=1} -Confirm:$false).VolumeAccessGroupID")]
+        [InlineData("(1,2 | Remove-SFInitiatorFromVolumeAccessGroup -Initiators iqn.1998-01.com.example:host1 -Confirm:$false).VolumeAccessGroupID")]
+        [InlineData("(1,2 | Remove-SFVolumeFromVolumeAccessGroup -VolumeID 3 -Confirm:$false).VolumeAccessGroupID")]
+        [InlineData("(1,2 | Set-SFLunAssignment -LunAssignment @{VolumeID=3;Lun=7} -Confirm:$false).VolumeAccessGroupID")]
+        public void PipedIDs_AreEachReadBack(string script) =>
+            Assert.Equal("1,2", S.Text(script + " -join ','"));
 
         [Fact]
         public void Results_AreEachTheirOwnObject()

@@ -50,8 +50,12 @@ namespace PelroTo.Tests
             Assert.Equal("public,priv", S.Text("Add-SFSnmpNetwork rw 16 priv 10.2.0.0 -Confirm:$false | Out-Null; (Get-SFSnmpInfo).Networks.Community -join ','"));
 
         [Fact]
-        public void AddSFSnmpTrapRecipient_AppendsTheRecipient() =>
+        public void AddSFSnmpTrapRecipient_AppendsTheRecipient()
+        {
             Assert.Equal("traps.example.test,h2", S.Text("Add-SFSnmpTrapRecipient h2 pub 162 -Confirm:$false | Out-Null; (Get-SFSnmpTrapInfo).TrapRecipients.Host -join ','"));
+            using var none = new ModuleSession(state => state["snmpTrapInfo"]["trapRecipients"] = null);
+            Assert.Equal("h2", none.Text("Add-SFSnmpTrapRecipient h2 pub 162 -Confirm:$false | Out-Null; (Get-SFSnmpTrapInfo).TrapRecipients.Host"));
+        }
 
         [Fact]
         public void AddSFSnmpUsmUser_AddsTheUserAndTurnsOnV3() =>

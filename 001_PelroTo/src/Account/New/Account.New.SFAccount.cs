@@ -96,6 +96,7 @@ namespace PelroTo.Account.New
 
             // Cleared so the list does not keep IDs once output has been written.
             processedIDs.Clear();
+            pipeline.Dispose();
             pipeline = null;
         }
 

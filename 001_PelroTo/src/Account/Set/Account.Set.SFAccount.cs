@@ -2,6 +2,7 @@ using System;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Collections;
+using System.Collections.Generic;
 
 using Newtonsoft.Json;
 using PelroTo.Core;
@@ -17,6 +18,10 @@ namespace PelroTo.Account.Set
     public class SetSFAccount : SFCmdlet
     {
         private Pipeline pipeline;
+        /// <summary>
+        /// The ID of every record processed, so EndProcessing reads back each changed account.
+        /// </summary>
+        private List<long> processedIDs = new List<long>();
         /// <summary>
         /// Defaults to empty, meaning "leave unchanged"; null means "regenerate" and any other
         /// value is set as given.
@@ -101,10 +106,16 @@ namespace PelroTo.Account.Set
         {
             base.EndProcessing();
 
+            // Skipped when no record was processed, so no query is sent with an empty ID list.
+            if (processedIDs.Count == 0)
+            {
+                return;
+            }
+
             Command command = new Command("Get-SFAccount");
-            command.Parameters.Add("AccountID", AccountID);
+            command.Parameters.Add("AccountID", processedIDs);
             // The follow-up Get-SFAccount reuses the same connection or target so it reads the
-            // account that was just changed.
+            // accounts that were just changed.
             if (SFConnection != null)
             {
                 command.Parameters.Add("SFConnection", SFConnection);
@@ -119,6 +130,7 @@ namespace PelroTo.Account.Set
             // was sent.
             WriteObject(pipeline.Invoke(), true);
 
+            pipeline.Dispose();
             pipeline = null;
         }
 
@@ -173,6 +185,7 @@ namespace PelroTo.Account.Set
 
             // The result is not checked; the account is read back in EndProcessing.
             this.SendRequest<ModifyAccountResult>("ModifyAccount", required);
+            processedIDs.Add(AccountID);
         }
     }
 }

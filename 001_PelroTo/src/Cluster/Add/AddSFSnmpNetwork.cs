@@ -38,8 +38,11 @@ namespace PelroTo.Cluster.Add
             base.EndProcessing();
 
             Command getCommand = new Command("Get-SFSnmpInfo");
+            if (SFConnection != null) getCommand.Parameters.Add("SFConnection", SFConnection);
+            else if (Target != null) getCommand.Parameters.Add("Target", Target);
             pipeline.Commands.Add(getCommand);
             WriteObject(pipeline.Invoke(), true);
+            pipeline.Dispose();
             pipeline = null;
         }
 

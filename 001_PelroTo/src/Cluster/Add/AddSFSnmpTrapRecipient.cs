@@ -1,6 +1,7 @@
 using PelroTo.Core;
 using PelroTo.Core.Helpers;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
@@ -35,8 +36,11 @@ namespace PelroTo.Cluster.Add
             // This runs once after all records, so the output shows the trap info after every
             // addition.
             Command getCommand = new Command("Get-SFSnmpTrapInfo");
+            if (SFConnection != null) getCommand.Parameters.Add("SFConnection", SFConnection);
+            else if (Target != null) getCommand.Parameters.Add("Target", Target);
             pipeline.Commands.Add(getCommand);
             WriteObject(pipeline.Invoke(), true);
+            pipeline.Dispose();
             pipeline = null;
         }
 
@@ -45,10 +49,10 @@ namespace PelroTo.Cluster.Add
             base.ProcessRecord();
 
             // The current recipients are fetched per target and the new one appended, because the
-            // request sends the full list.
+            // request sends the full list; a null list from the cluster is treated as empty.
             foreach(Core.Objects.SFWrapper<PelroTo.Element.Api.GetSnmpTrapInfoResult> snmp in SendRequest<PelroTo.Element.Api.GetSnmpTrapInfoResult>("GetSnmpTrapInfo", null, true))
             {
-                var traps = snmp.Result.TrapRecipients.ToList();
+                var traps = (snmp.Result.TrapRecipients == null) ? new List<PelroTo.Element.Api.SnmpTrapRecipient>() : snmp.Result.TrapRecipients.ToList();
 
                 // There is no duplicate check, so an existing host and port pair is added again.
                 traps.Add(new PelroTo.Element.Api.SnmpTrapRecipient()

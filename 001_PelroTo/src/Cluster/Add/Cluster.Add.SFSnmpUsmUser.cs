@@ -30,10 +30,10 @@ namespace PelroTo.Cluster.Add
         [ValidateSet("rouser", "rwuser", "rosys", IgnoreCase = true)]
         public string Access { get; set; }
 
-        [Parameter(Position = 2, Mandatory = true, HelpMessage = "The password of the user. Must be between 8 and 255 characters long (inclusive). No blanks allowed. Required if 'secLevel' is 'auth' or 'priv.'")]
+        [Parameter(Position = 2, Mandatory = false, HelpMessage = "The password of the user. Must be between 8 and 255 characters long (inclusive). No blanks allowed. Required if 'secLevel' is 'auth' or 'priv.'")]
         public string Password { get; set; }
 
-        [Parameter(Position = 3, Mandatory = true, HelpMessage = "The passphrase of the user. Must be between 8 and 255 characters long (inclusive). No blanks allowed. Required if 'secLevel' is 'priv'.")]
+        [Parameter(Position = 3, Mandatory = false, HelpMessage = "The passphrase of the user. Must be between 8 and 255 characters long (inclusive). No blanks allowed. Required if 'secLevel' is 'priv'.")]
         public string Passphrase { get; set; }
 
         [Parameter(Position = 4, Mandatory = true, HelpMessage = "'noauth': no password or passphrase required. 'auth': a password is required for user access. 'priv': a password and passphrase is required for user access.")]
@@ -62,11 +62,14 @@ namespace PelroTo.Cluster.Add
             // After all targets are processed, the resulting SNMP configuration is written out as
             // the command's output.
             Command getSnmpInfoCommand = new Command("Get-SFSnmpInfo");
+            if (SFConnection != null) getSnmpInfoCommand.Parameters.Add("SFConnection", SFConnection);
+            else if (Target != null) getSnmpInfoCommand.Parameters.Add("Target", Target);
 
             pipeline.Commands.Add(getSnmpInfoCommand);
 
             WriteObject(pipeline.Invoke(), true);
 
+            pipeline.Dispose();
             pipeline = null;
         }
 

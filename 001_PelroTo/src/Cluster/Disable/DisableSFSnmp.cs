@@ -22,9 +22,12 @@ namespace PelroTo.Cluster.Disable
         {
             base.EndProcessing();
             Command getCommand = new Command("Get-SFSnmpState");
+            if (SFConnection != null) getCommand.Parameters.Add("SFConnection", SFConnection);
+            else if (Target != null) getCommand.Parameters.Add("Target", Target);
             pipeline.Commands.Add(getCommand);
             WriteObject(pipeline.Invoke(), true);
             // A Pipeline can be invoked only once, so the spent instance is not kept for reuse.
+            pipeline.Dispose();
             pipeline = null;
         }
 

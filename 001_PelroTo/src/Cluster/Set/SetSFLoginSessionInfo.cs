@@ -53,6 +53,7 @@ namespace PelroTo.Cluster.Set
             WriteObject(_pipeline.Invoke(), true);
             base.EndProcessing();
             // The pipeline is used once; clearing it prevents a second Invoke on a spent pipeline.
+            _pipeline.Dispose();
             _pipeline = null;
         }
 

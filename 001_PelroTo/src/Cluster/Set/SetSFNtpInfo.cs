@@ -33,11 +33,13 @@ namespace PelroTo.Cluster.Set
         protected override void EndProcessing()
         {
             base.EndProcessing();
-            // Get-SFNtpInfo runs without a connection or target, so it queries whatever default
-            // that command resolves to.
+            // Get-SFNtpInfo runs through the same connection or target as the change.
             Command getCmd = new Command("Get-SFNtpInfo");
+            if (SFConnection != null) getCmd.Parameters.Add("SFConnection", SFConnection);
+            else if (Target != null) getCmd.Parameters.Add("Target", Target);
             this.pipeline.Commands.Add(getCmd);
             WriteObject(pipeline.Invoke(), true);
+            this.pipeline.Dispose();
             this.pipeline = null;
         }
 

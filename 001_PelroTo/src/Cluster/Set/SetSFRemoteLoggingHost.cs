@@ -54,6 +54,7 @@ namespace PelroTo.Cluster.Set
             this._pipeline.Commands.Add(getCmd);
             WriteObject(_pipeline.Invoke(), true);
             base.EndProcessing();
+            _pipeline.Dispose();
             _pipeline = null;
         }
 

@@ -32,10 +32,13 @@ namespace PelroTo.Cluster.Set
         protected override void EndProcessing()
         {
             base.EndProcessing();
-            // The read-back passes no connection or target to Get-SFSnmpAcl.
+            // The read-back passes the same connection or target to Get-SFSnmpAcl.
             Command getCmd = new Command("Get-SFSnmpAcl");
+            if (SFConnection != null) getCmd.Parameters.Add("SFConnection", SFConnection);
+            else if (Target != null) getCmd.Parameters.Add("Target", Target);
             this.pipeline.Commands.Add(getCmd);
             WriteObject(pipeline.Invoke(), true);
+            pipeline.Dispose();
             pipeline = null;
         }
 

@@ -35,10 +35,13 @@ namespace PelroTo.Cluster.Set
         protected override void EndProcessing()
         {
             base.EndProcessing();
-            // The read-back passes no connection or target to Get-SFSnmpTrapInfo.
+            // The read-back passes the same connection or target to Get-SFSnmpTrapInfo.
             Command getCmd = new Command("Get-SFSnmpTrapInfo");
+            if (SFConnection != null) getCmd.Parameters.Add("SFConnection", SFConnection);
+            else if (Target != null) getCmd.Parameters.Add("Target", Target);
             this.pipeline.Commands.Add(getCmd);
             WriteObject(pipeline.Invoke(), true);
+            pipeline.Dispose();
             pipeline = null;
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
@@ -12,6 +13,11 @@ namespace PelroTo.Cluster.Set
     public class SetSFVirtualNetwork : SFCmdlet
     {
         private Pipeline pipeline;
+        /// <summary>
+        /// The ID or tag of every record processed, so EndProcessing reads back each changed
+        /// network.
+        /// </summary>
+        private List<long> processedKeys = new List<long>();
 
         /// <summary>
         /// ValidatePattern checks the argument's string form; the long type already rejects
@@ -40,24 +46,28 @@ namespace PelroTo.Cluster.Set
         protected override void BeginProcessing()
         {
             base.BeginProcessing();
-            // Created before CheckConnection, so the pipeline exists even when the connection
-            // check is the step that fails.
-            pipeline = Runspace.DefaultRunspace.CreateNestedPipeline();
             this.CheckConnection(7f, PelroTo.Core.Helpers.PelroToUtilities.SFEndPoint.Cluster, null, true);
+            pipeline = Runspace.DefaultRunspace.CreateNestedPipeline();
         }
 
         protected override void EndProcessing()
         {
             base.EndProcessing();
+            // Skipped when no record was processed, so no query is sent with an empty ID list.
+            if (processedKeys.Count == 0)
+            {
+                return;
+            }
+
             Command getCmd = new Command("Get-SFVirtualNetwork");
-            // The read-back selects the network by the same key the caller used for the change.
+            // The read-back selects the networks by the same key the caller used for the change.
             switch (this.ParameterSetName)
             {
                 case "VirtualNetworkID":
-                    getCmd.Parameters.Add("VirtualNetworkID", this.VirtualNetworkID);
+                    getCmd.Parameters.Add("VirtualNetworkID", processedKeys);
                     break;
                 case "VirtualNetworkTag":
-                    getCmd.Parameters.Add("VirtualNetworkTag", this.VirtualNetworkTag);
+                    getCmd.Parameters.Add("VirtualNetworkTag", processedKeys);
                     break;
             }
             // SFConnection takes precedence over Target, matching the connection used for the
@@ -72,6 +82,7 @@ namespace PelroTo.Cluster.Set
             }
             this.pipeline.Commands.Add(getCmd);
             WriteObject(this.pipeline.Invoke(), true);
+            pipeline.Dispose();
             pipeline = null;
         }
 
@@ -84,9 +95,11 @@ namespace PelroTo.Cluster.Set
             {
                 case "VirtualNetworkID":
                     request.VirtualNetworkID = VirtualNetworkID;
+                    processedKeys.Add(VirtualNetworkID);
                     break;
                 case "VirtualNetworkTag":
                     request.VirtualNetworkTag = VirtualNetworkTag;
+                    processedKeys.Add(VirtualNetworkTag);
                     break;
             }
             // Address blocks are copied to request parameters with only Size and Start; a null

@@ -17,7 +17,7 @@ namespace PelroTo.Cluster.Test
         public string Username { get; set; }
 
         [Parameter(Position = 1, Mandatory = true,
-            ValueFromPipeline = true,
+            ValueFromPipeline = false,
             HelpMessage = "The password for the username to be tested.")]
         public string Password { get; set; }
 

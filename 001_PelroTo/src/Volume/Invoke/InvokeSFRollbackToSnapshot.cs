@@ -90,6 +90,7 @@ namespace PelroTo.Volume.Invoke
             base.EndProcessing();
             // Reset after output so the next run does not report these IDs again.
             this.processedIDs.Clear();
+            this.pipeline.Dispose();
             this.pipeline = null;
         }
 

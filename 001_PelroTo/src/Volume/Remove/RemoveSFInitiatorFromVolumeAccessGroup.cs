@@ -16,6 +16,7 @@ namespace PelroTo.Volume.Remove
         /// invoked once, so it must not be reused.
         /// </summary>
         private Pipeline pipeline;
+        private List<long> processedIDs = new List<long>();
 
         [Parameter(Position = 0, Mandatory = true, ValueFromPipeline = true,
                 ValueFromPipelineByPropertyName = true, ValueFromRemainingArguments = false,
@@ -42,10 +43,16 @@ namespace PelroTo.Volume.Remove
         {
             base.EndProcessing();
 
-            // Runs once after all records, so the group is read back after every removal, using
-            // the last bound VolumeAccessGroupID.
+            // Skipped when no record was processed, so no query is sent with an empty ID list.
+            if (processedIDs.Count == 0)
+            {
+                return;
+            }
+
+            // Runs once after all records, so the groups are read back after every removal, using
+            // each VolumeAccessGroupID processed.
             Command cmd = new Command("Get-SFVolumeAccessGroup");
-            cmd.Parameters.Add("VolumeAccessGroupID", VolumeAccessGroupID);
+            cmd.Parameters.Add("VolumeAccessGroupID", processedIDs);
             // SFConnection takes precedence over Target; with neither set, no connection parameter
             // is passed.
             if (SFConnection != null) 
@@ -60,6 +67,7 @@ namespace PelroTo.Volume.Remove
             pipeline.Commands.Add(cmd);
             WriteObject(pipeline.Invoke(), true);
 
+            pipeline.Dispose();
             pipeline = null;
         }
 
@@ -73,6 +81,7 @@ namespace PelroTo.Volume.Remove
             toSend.VolumeAccessGroupID = VolumeAccessGroupID;
             toSend.Initiators = Initiators;
             SendRequest<ModifyVolumeAccessGroupResult>("RemoveInitiatorsFromVolumeAccessGroup", toSend,true);
+            processedIDs.Add(VolumeAccessGroupID);
         }
     }
 }

@@ -78,6 +78,7 @@ namespace PelroTo.Volume.Remove
 
                 _processedIDs.Clear();
             }
+            _pipeline.Dispose();
             _pipeline = null;
         }
 
@@ -101,6 +102,7 @@ namespace PelroTo.Volume.Remove
 
             pipeline.Commands.Add(cmd);
             var result = pipeline.Invoke().FirstOrDefault();
+            pipeline.Dispose();
             if (result == null)
             {
                 var message = string.Format("Unable to find Schedule with ID {0}. Cannot continue with Schedule modification.", scheduleID );

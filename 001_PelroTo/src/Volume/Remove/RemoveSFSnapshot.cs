@@ -60,6 +60,7 @@ namespace PelroTo.Volume.Remove
             pipeline.Commands.Add(cmd);
             WriteObject(pipeline.Invoke(), true);
             
+            pipeline.Dispose();
             pipeline = null;
         }
 

@@ -15,6 +15,7 @@ namespace PelroTo.Volume.Remove
         /// return the group's resulting state.
         /// </summary>
         private Pipeline pipeline;
+        private List<long> processedIDs = new List<long>();
 
         [Parameter(Position = 0, Mandatory = true, ValueFromPipeline = true,
                 ValueFromPipelineByPropertyName = true, ValueFromRemainingArguments = false,
@@ -41,9 +42,15 @@ namespace PelroTo.Volume.Remove
         {
             base.EndProcessing();
 
-            // Runs once after all records, using the last bound VolumeAccessGroupID.
+            // Skipped when no record was processed, so no query is sent with an empty ID list.
+            if (processedIDs.Count == 0)
+            {
+                return;
+            }
+
+            // Runs once after all records, using each VolumeAccessGroupID processed.
             Command cmd = new Command("Get-SFVolumeAccessGroup");
-            cmd.Parameters.Add("VolumeAccessGroupID", VolumeAccessGroupID);
+            cmd.Parameters.Add("VolumeAccessGroupID", processedIDs);
             // SFConnection takes precedence over Target; with neither set, no connection parameter
             // is passed.
             if (SFConnection != null) 
@@ -58,6 +65,7 @@ namespace PelroTo.Volume.Remove
             pipeline.Commands.Add(cmd);
             WriteObject(pipeline.Invoke(), true);
 
+            pipeline.Dispose();
             pipeline = null;
         }
 
@@ -71,6 +79,7 @@ namespace PelroTo.Volume.Remove
             settings.VolumeAccessGroupID = VolumeAccessGroupID;
             settings.Volumes = VolumeID;
             SendRequest<ModifyVolumeAccessGroupResult>("RemoveVolumesFromVolumeAccessGroup", settings, true);
+            processedIDs.Add(VolumeAccessGroupID);
         }
     }
 }

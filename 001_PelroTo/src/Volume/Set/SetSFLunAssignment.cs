@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 
@@ -19,10 +20,10 @@ namespace PelroTo.Volume.Set
         /// </summary>
         private Pipeline _pipeline;
         /// <summary>
-        /// Overwritten by each piped record, so EndProcessing shows assignments for the last group
-        /// processed only.
+        /// Added to by each piped record, so EndProcessing shows assignments for every group
+        /// processed.
         /// </summary>
-        private long _processedID;
+        private List<long> _processedIDs = new List<long>();
 
         [Parameter(Position = 0, ParameterSetName = "VolumeAccessGroupID", Mandatory = true, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, ValueFromRemainingArguments = false, HelpMessage = "Please enter a volume access group ID")]
         [ValidateNotNullOrEmpty]
@@ -65,7 +66,7 @@ namespace PelroTo.Volume.Set
             {
                 processedId = VolumeAccessGroup.VolumeAccessGroupID;
             }
-            _processedID = processedId;
+            _processedIDs.Add(processedId);
 
             var request = new ModifyVolumeAccessGroupLunAssignmentsRequest();
             request.VolumeAccessGroupID = processedId;
@@ -79,8 +80,14 @@ namespace PelroTo.Volume.Set
         protected override void EndProcessing()
         {
             base.EndProcessing();
+            // Skipped when no record was processed, so no query is sent with an empty ID list.
+            if (_processedIDs.Count == 0)
+            {
+                return;
+            }
+
             var getcommand = new Command("Get-SFLunAssignment");
-            getcommand.Parameters.Add("VolumeAccessGroupID", _processedID);
+            getcommand.Parameters.Add("VolumeAccessGroupID", _processedIDs);
             // SFConnection wins over Target; with neither set, the follow-up command gets no
             // connection argument.
             if (SFConnection != null)
@@ -95,6 +102,7 @@ namespace PelroTo.Volume.Set
             _pipeline.Commands.Add(getcommand);
             // Enumerating the result writes each assignment as its own pipeline object.
             WriteObject(_pipeline.Invoke(), true);
+            _pipeline.Dispose();
             _pipeline = null;
         }
     }

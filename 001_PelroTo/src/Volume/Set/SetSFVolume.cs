@@ -162,8 +162,6 @@ namespace PelroTo.Volume.Set
         /// </summary>
         protected override void BeginProcessing()
         {
-            pipeline = Runspace.DefaultRunspace.CreateNestedPipeline();
-
             base.BeginProcessing();
             // The final argument true passed to HandleError marks these argument errors as
             // terminating, so they stop the command before any request is sent.
@@ -200,6 +198,7 @@ namespace PelroTo.Volume.Set
             }
 
             CheckConnection(7.0f, PelroToUtilities.SFEndPoint.Cluster);
+            pipeline = Runspace.DefaultRunspace.CreateNestedPipeline();
         }
 
         /// <summary>
@@ -247,6 +246,7 @@ namespace PelroTo.Volume.Set
             pipeline.Commands.Add(cmd);
 
             var psResults = pipeline.Invoke().FirstOrDefault();
+            pipeline.Dispose();
             if (psResults == null)
             {
                 string message = String.Format("Unable to find Volume {0}. Cannot continue with volume modification.", id);
@@ -384,6 +384,7 @@ namespace PelroTo.Volume.Set
                 processedIDs.Clear();
             }
 
+            pipeline.Dispose();
             pipeline = null;
         }
     }

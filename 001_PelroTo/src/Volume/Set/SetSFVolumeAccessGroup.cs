@@ -10,7 +10,7 @@ using System.Collections;
 namespace PelroTo.Volume.Set
 {
     /// <summary>
-    /// Each pipeline record sends one modify request; only the last bound group ID is re-read and
+    /// Each pipeline record sends one modify request; every group ID processed is re-read and
     /// emitted in EndProcessing.
     /// </summary>
     [Cmdlet(VerbsCommon.Set, "SFVolumeAccessGroup",
@@ -19,6 +19,7 @@ namespace PelroTo.Volume.Set
     public class SetSFVolumeAccessGroup : SFCmdlet
     {
         long volumeAccessGroupID;
+        List<long> processedIDs = new List<long>();
         Pipeline pipeline;
 
         /// <summary>
@@ -80,10 +81,15 @@ namespace PelroTo.Volume.Set
             
             base.EndProcessing();
 
-            // Uses the field, which holds the most recently bound VolumeAccessGroupID after all
-            // records have run.
+            // Skipped when no record was processed, so no query is sent with an empty ID list.
+            if (processedIDs.Count == 0)
+            {
+                return;
+            }
+
+            // Uses the IDs of all records that have run.
             var cmd = new Command("Get-SFVolumeAccessGroup");
-            cmd.Parameters.Add("VolumeAccessGroupID", volumeAccessGroupID);
+            cmd.Parameters.Add("VolumeAccessGroupID", processedIDs);
 
             if (SFConnection != null)
             {
@@ -97,6 +103,7 @@ namespace PelroTo.Volume.Set
 
             // Write the output from Get-SFVolumeAccessGroup and return
             WriteObject(pipeline.Invoke(), true);
+            pipeline.Dispose();
             pipeline = null;
         }
 
@@ -117,6 +124,7 @@ namespace PelroTo.Volume.Set
 
 
             SendRequest<ModifyVolumeAccessGroupResult>("ModifyVolumeAccessGroup", req, true);
+            processedIDs.Add(volumeAccessGroupID);
         }
     }
 }

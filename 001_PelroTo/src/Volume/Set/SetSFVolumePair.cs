@@ -65,16 +65,18 @@ namespace PelroTo.Volume.Set
 
         }
         /// <summary>
-        /// Emits all volume pairs without passing SFConnection or Target, unlike the other cmdlets
-        /// here.
+        /// Emits all volume pairs, through the same SFConnection or Target as the change.
         /// </summary>
         protected override void EndProcessing()
         {
             base.EndProcessing();
             var cmd = new Command("Get-SFVolumePair");
+            if (SFConnection != null) cmd.Parameters.Add("SFConnection", SFConnection);
+            else if (Target != null) cmd.Parameters.Add("Target", Target);
 
             _pipeline.Commands.Add(cmd);
             WriteObject(_pipeline.Invoke(), true);
+            _pipeline.Dispose();
             _pipeline = null;
         }
     }
