@@ -277,7 +277,7 @@ namespace Cyleno.Backup.PublicStoragePlugin.PelsaRo.Model
                         else if (volumeAccessGroup.Name.StartsWith(VagPrefix) && volumeAccessGroup.Volumes.Length == 1)
                         {
                             _logger.Message($"Removing volume access group [{volumeAccessGroup.Name}] because it is no longer needed");
-                            DeleteVolumeAccessGroup(volumeAccessGroup.Id);
+                            _api.DeleteVolumeAccessGroup(volumeAccessGroup.Id);
                         }
                         else
                         {
@@ -413,8 +413,8 @@ namespace Cyleno.Backup.PublicStoragePlugin.PelsaRo.Model
         }
 
         /// <summary>
-        /// Failures are only logged; mask and cleanup steps that call this carry on even if a group
-        /// cannot be removed.
+        /// Failures are only logged; cleanup steps that call this carry on even if a group cannot be
+        /// removed.
         /// </summary>
         public void DeleteVolumeAccessGroup(long volumeAccessGroupId)
         {
