@@ -218,10 +218,9 @@ namespace Cyleno.Backup.PublicStoragePlugin.PelsaRo
         public void DeleteTempStorageInfrastructure()
         {
             _logger.Message("Removing any PelroTo volumes created for snapshot access");
-            // Every volume with a non-zero usage is deleted, which includes scan, backup and
-            // restore clones. Only volumes with usage zero survive, and the later filters compare
-            // against SF_CYLENO_UNKNOWN, which suggests that is the zero value.
-            foreach (var v in _cluster.GetVolumes().Where(v => v.Usage != 0))
+            // Every volume with a usage other than SF_CYLENO_UNKNOWN is deleted, which includes
+            // scan, backup and restore clones.
+            foreach (var v in _cluster.GetVolumes().Where(v => v.Usage != SfUsage.SF_CYLENO_UNKNOWN))
             {
                 _cluster.DeleteVolume(v.LunId);
             }
@@ -487,7 +486,7 @@ namespace Cyleno.Backup.PublicStoragePlugin.PelsaRo
         public void UnexportRestoreLUNSnapshotClone(string lunCloneId, IISCSIHost iscsiHost)
         {
             _logger.Message("Ensuring the specified lunCloneId is a valid PelroTo volume used as a CYLENO restore clone");
-            var lunClone = (SfStorageLunClone) GetLunClone(lunCloneId);
+            var lunClone = GetLunClone(lunCloneId);
             _logger.Message("PelroTo volume [{0}] is a valid PelroTo volume used as a CYLENO restore clone", lunClone.Id);
 
             var longLunCloneId = long.Parse(lunClone.Id);
@@ -524,7 +523,7 @@ namespace Cyleno.Backup.PublicStoragePlugin.PelsaRo
 
             // For example, a 65-character name is rejected. The limit is checked before the
             // character class check.
-            if (snapshotName.Length > 64)
+            if (snapshotName.Length > SfStorageCluster.MaxSnapnameLength)
             {
                 throw new ArgumentException(
                     "Snapshot name cannot be longer than 64 characters");
@@ -658,12 +657,10 @@ namespace Cyleno.Backup.PublicStoragePlugin.PelsaRo
             _logger.Message("Successfully unmasked clone [{0}] to host [{1}]", clone.Id, iscsiHost.Name);
 
             /* Export the clone */
-            var exportedSnap = new SfStorageIscsiSnapshotExport(
+            return new SfStorageIscsiSnapshotExport(
                 _cluster.GetIscsiTargetAddresses().Select(ip => (IStorageiSCSIExport)new SfStorageIscsiExport(ip, clone.Iqn))
                     .ToArray(),
                 clone.SCSIUniqueId);
-
-            return exportedSnap;
         }
 
         // Only unexports read-only clone volumes made from exactly the given source volume and snapshot with the given usage. Any other volume is ignored.
